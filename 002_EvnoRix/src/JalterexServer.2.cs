@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using Newtonsoft.Json;
+using JavaScriptConvert = Newtonsoft.Json.JsonConvert;
 using System.Web;
 using System.ComponentModel;
 namespace EvnoRix 

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.IO;
 using Newtonsoft.Json;
+using JavaScriptConvert = Newtonsoft.Json.JsonConvert;
 
 
 namespace EvnoRix
