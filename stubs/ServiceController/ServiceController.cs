@@ -38,10 +38,16 @@ namespace System.ServiceProcess
         public void Refresh()
         {
             lock (services)
-            {
-                if (!services.TryGetValue(serviceName, out status))
-                    status = ServiceControllerStatus.Stopped;
-            }
+                status = Current();
+        }
+
+        /// <summary>
+        /// The service's state now; the caller holds the lock.
+        /// </summary>
+        private ServiceControllerStatus Current()
+        {
+            ServiceControllerStatus current;
+            return services.TryGetValue(serviceName, out current) ? current : ServiceControllerStatus.Stopped;
         }
 
         public void Start()
@@ -58,9 +64,7 @@ namespace System.ServiceProcess
         {
             lock (services)
             {
-                ServiceControllerStatus current;
-                if (!services.TryGetValue(serviceName, out current))
-                    current = ServiceControllerStatus.Stopped;
+                ServiceControllerStatus current = Current();
                 if (current != from)
                     throw new InvalidOperationException(string.Format("Service {0} is {1}, not {2}.", serviceName, current, from));
                 services[serviceName] = to;
