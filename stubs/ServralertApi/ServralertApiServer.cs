@@ -84,10 +84,17 @@ namespace ServralertApi
                 Console.WriteLine("{0} nid={1}: {2} {3}", page, fields["nid"], status, status == 200 ? "" : body);
 
                 byte[] bytes = Encoding.UTF8.GetBytes(body);
-                context.Response.StatusCode = status;
-                context.Response.ContentType = "application/json";
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                try
+                {
+                    context.Response.StatusCode = status;
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+                catch (HttpListenerException)
+                {
+                    // the client or the listener went away while the answer was written
+                }
             }
         }
 
