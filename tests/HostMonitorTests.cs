@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Net;
+using System.Threading;
 using EvnoRix;
 using Xunit;
 
@@ -58,5 +60,24 @@ public class HostMonitorTests
         monitor.clockTigger(null, null);
         Assert.Equal(3, scans);
         monitor.pause();
+    }
+
+    [Fact]
+    public void ScanRunsWithoutSubscribersAndAFailedScanKeepsTheClock()
+    {
+        HostMonitor monitor = new HostMonitor { AlertNetwork = Network("127.0.0.1") };
+        monitor.checkHosts();
+        Assert.Equal(HostStatus.OK, monitor.AlertNetwork.hostList[0].status);
+
+        int scans = 0;
+        monitor.HostCheckCompleteCompleteEvent += (sender, h) => { scans++; throw new WebException("upload failed"); };
+        Assert.Throws<WebException>(() => monitor.clockTigger(null, null));
+
+        // The clock runs again after the failed scan: its next tick, about 10 s on, scans.
+        monitor.triggerScan();
+        for (int i = 0; i < 150 && scans < 2; i++)
+            Thread.Sleep(100);
+        monitor.pause();
+        Assert.Equal(2, scans);
     }
 }

@@ -42,10 +42,19 @@ public class NetworkMonitorTests : IDisposable
     }
 
     [Fact]
-    public void StartNeedsAllFourSettings()
+    public void StartNeedsAllFourSettingsButNoHandler()
     {
         NetworkMonitor monitor = new NetworkMonitor { ServerUrl = standIn.Url, Username = StandIn.Email, Password = StandIn.PasswordSHA1 };
 
         Assert.Throws<InvalidOperationException>(() => monitor.Start());
+
+        // With no handler at all, the monitor still fetches, pings and posts the changes.
+        monitor.NetworkID = 1;
+        monitor.Start();
+        JalterexServer server = standIn.Client(StandIn.PasswordSHA1, 1);
+        for (int i = 0; i < 300 && server.getHosts().hasNew(); i++)
+            Thread.Sleep(100);
+        monitor.Stop();
+        Assert.False(server.getHosts().hasNew());
     }
 }

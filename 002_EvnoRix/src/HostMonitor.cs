@@ -89,14 +89,14 @@ namespace EvnoRix
                     bringDownList.Add(h);
                 }
 
-                HostCheckCompleteCompleteEvent(this, h);
+                HostCheckCompleteCompleteEvent?.Invoke(this, h);
             }
 
             // hostDownEvent fires once per scan, with all changed hosts, and only if at least one
             // changed.
             if (bringDownList.Count() != 0)
             {
-                hostDownEvent(this, bringDownList);
+                hostDownEvent?.Invoke(this, bringDownList);
             }
         }
 
@@ -107,7 +107,7 @@ namespace EvnoRix
         public bool pingHost(string address)
         {
             bool isResponding=false;
-            Ping p = new Ping();
+            using Ping p = new Ping();
             PingReply[] replyResults = new PingReply[4];
             try
             {
@@ -171,8 +171,14 @@ namespace EvnoRix
                 // The clock is stopped while hosts are pinged, because one scan can take several
                 // seconds per host. Restarting it also restarts the 10 s wait.
                 pause();
-                checkHosts();
-                start();
+                try
+                {
+                    checkHosts();
+                }
+                finally
+                {
+                    start();
+                }
             }
         }
     }

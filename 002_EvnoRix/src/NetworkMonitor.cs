@@ -123,13 +123,13 @@ namespace EvnoRix
             _monitor.AlertNetwork = _network;
             _monitor.start();
 
-            GetHostsCompleteEvent(this, _network);
+            GetHostsCompleteEvent?.Invoke(this, _network);
 
         }
 
         void _monitor_HostCheckCompleteCompleteEvent(object sender, JalterexHost h)
         {
-            HostCheckCompleteCompleteEvent(this, h);
+            HostCheckCompleteCompleteEvent?.Invoke(this, h);
         }
         
     }
