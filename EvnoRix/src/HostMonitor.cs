@@ -65,7 +65,7 @@ namespace EvnoRix
             if (alertNetwork == null)
                 return;
 
-            List<JalterexHost> bringDownList = new List<JalterexHost>();
+            List<JalterexHost> changedHosts = new List<JalterexHost>();
 
             foreach (JalterexHost h in alertNetwork.hostList)
             {
@@ -86,7 +86,7 @@ namespace EvnoRix
                 if (newStatus != h.status)
                 {
                     h.status = newStatus; 
-                    bringDownList.Add(h);
+                    changedHosts.Add(h);
                 }
 
                 HostCheckCompleteCompleteEvent?.Invoke(this, h);
@@ -94,9 +94,9 @@ namespace EvnoRix
 
             // hostDownEvent fires once per scan, with all changed hosts, and only if at least one
             // changed.
-            if (bringDownList.Count() != 0)
+            if (changedHosts.Count() != 0)
             {
-                hostDownEvent?.Invoke(this, bringDownList);
+                hostDownEvent?.Invoke(this, changedHosts);
             }
         }
 
@@ -108,7 +108,6 @@ namespace EvnoRix
         {
             bool isResponding=false;
             using Ping p = new Ping();
-            PingReply[] replyResults = new PingReply[4];
             try
             {
                 for (int i = 0; i < 4; i++)
@@ -117,18 +116,12 @@ namespace EvnoRix
 
                     if (reply.Status == IPStatus.Success)
                     {
-                        replyResults[i] = (reply);
                         isResponding = true;
-                    }
-                    else
-                    {
-                        replyResults[i] = null;
                     }
                 }
             }
             catch
             {
-                replyResults = null;
             }
 
             return isResponding;
@@ -160,7 +153,7 @@ namespace EvnoRix
 
             // Only the first host's interval sets the pace for the whole list. Per-host intervals
             // are not applied separately.
-            JalterexHost firstHost=((JalterexHost)alertNetwork.hostList[0]);
+            JalterexHost firstHost=alertNetwork.hostList[0];
 
             // An interval of 0 would make the modulo divide by zero, so scanning stops instead.
             if (firstHost.interval == 0)
