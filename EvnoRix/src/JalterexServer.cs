@@ -130,7 +130,7 @@ namespace EvnoRix
             {
                 wc.Headers["user-agent"] = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2;)";
                 wc.Headers["Content-Type"] = "application/x-www-form-urlencoded";
-                string responseString = wc.UploadString(ServerUrl + CHANGE_PAGE, queryStrings.ToQueryString());
+                wc.UploadString(ServerUrl + CHANGE_PAGE, queryStrings.ToQueryString());
                 retVal = true;
             }
             catch (System.Net.WebException ex)
@@ -317,7 +317,7 @@ namespace EvnoRix
             {
                 retList.Add(string.Format("{0}={1}", Keys[i], HttpUtility.UrlEncode(this[i])));
             }
-            return string.Join("&", retList.ToArray()); ;
+            return string.Join("&", retList);
         }
     }
 }
